@@ -38,6 +38,7 @@ namespace JugadorMonstruo
             { TipoMonstruo.Robe,       typeof(EnemyRobe) },
             { TipoMonstruo.SlowWalker, typeof(EnemySlowWalker) },
             { TipoMonstruo.Beamer,     typeof(EnemyBeamer) },
+            { TipoMonstruo.Elsa,       typeof(EnemyElsa) },
         };
 
         // Preferencia del piloto para su próxima vida (null = al azar).
@@ -398,13 +399,13 @@ namespace JugadorMonstruo
             {
                 Fase = !Activa ? FaseMonstruo.Humano
                     : _transformando ? FaseMonstruo.Transformando
-                    : _esperandoReaparicion ? FaseMonstruo.EsperandoReaparicion
-                    : FaseMonstruo.Poseido,
+                    : _esperandoReaparicion ? FaseMonstruo.Esperando
+                    : FaseMonstruo.Vivo,
                 Tipo = TipoActual,
                 Serie = _serie,
                 Furia = Furia.Nivel,
                 Agotado = Furia.Agotado,
-                Presencia = Presencia.Nivel,
+                Presencia = TipoActual == TipoMonstruo.Elsa ? IraElsa.Nivel : Presencia.Nivel,
                 Retirada = Actual != null && Presencia.EnRetirada,
                 UltimaPosicion = _ultimaPosicion,
             };

@@ -71,7 +71,6 @@ namespace JugadorMonstruo
                 TipoMonstruo.Robe => new Ajuste(false, 0f, 5f, 0f),
                 TipoMonstruo.SlowWalker => new Ajuste(false, 0f, 8f, 0f),
                 TipoMonstruo.Beamer => new Ajuste(false, 0f, 7f, 0f),
-                TipoMonstruo.Upscream => new Ajuste(false, 0f, 8f, 0f),
                 TipoMonstruo.Elsa => new Ajuste(false, 0f, 1f, 0f),
                 _ => new Ajuste(true, 3f, 5f, 2.5f),
             };

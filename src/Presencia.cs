@@ -190,7 +190,7 @@ internal static class Presencia
 
     // Cerca de un jugador: a metros, o en su misma sala aunque el
     // contacto no sea inmediato.
-    private static bool HayHumanoCerca(Enemy enemigo)
+    internal static bool HayHumanoCerca(Enemy enemigo)
     {
         Vector3 centro = enemigo.CenterTransform
             ? enemigo.CenterTransform.position

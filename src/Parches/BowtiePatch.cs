@@ -105,6 +105,10 @@ internal static class BowtiePatch
                 Furia.Gastar(__instance.stateTimer / (DuracionGrito + DuracionAviso));
                 break;
 
+            case EnemyBowtie.State.YellEnd:
+                __instance.StateYellEnd();
+                break;
+
             case EnemyBowtie.State.Stun:
                 __instance.StateStun();
                 break;

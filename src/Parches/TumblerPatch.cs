@@ -1,5 +1,4 @@
 using HarmonyLib;
-using JugadorMonstruo.Red;
 using UnityEngine;
 
 namespace JugadorMonstruo.Parches
