@@ -61,6 +61,16 @@ public class EnemyNavMeshAgent : MonoBehaviour
     public void OverrideAgent(float velocidad, float aceleracion, float segundos) => this.velocidad = velocidad;
     public void Disable(float segundos) => conRuta = false;
     public void Warp(Vector3 punto) => transform.position = punto;
+
+    /// <summary>Walks the enemy straight toward its destination (the level has no obstacles here).</summary>
+    public void Update()
+    {
+        if (!conRuta) return;
+        var hacia = destino - transform.position;
+        hacia.y = 0f;
+        var paso = velocidad * Time.deltaTime;
+        transform.position += hacia.magnitude <= paso ? hacia : hacia.normalized * paso;
+    }
 }
 
 public class EnemyRigidbody : MonoBehaviour

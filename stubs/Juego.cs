@@ -69,8 +69,12 @@ public class RunManager : MonoBehaviour
     public int levelsCompleted;
     public bool allPlayersDeadCheckDisabled, restarting;
 
+    /// <summary>Set when the game asks for the next level; the host loads it.</summary>
+    public bool nivelPedido;
+
     public void ChangeLevel(bool _completedLevel, bool _levelFailed)
     {
+        nivelPedido = true;
         if (_levelFailed) Console.WriteLine("[juego] nivel perdido: el camión vuelve a la arena");
         else levelsCompleted++;
     }

@@ -285,8 +285,10 @@ namespace UnityEngine
             o.destruido = true;
             if (o is GameObject go)
             {
-                foreach (var c in go.componentes.ToArray()) Destroy(c);
+                GameObject.Escena.Remove(go);
                 foreach (var hijo in go.transform.hijos.ToArray()) Destroy(hijo.gameObject);
+                go.transform.SetParent(null, false);
+                foreach (var c in go.componentes.ToArray()) c.destruido = true;
             }
             else if (o is Component c) c.gameObject.componentes.Remove(c);
         }
@@ -304,9 +306,13 @@ namespace UnityEngine
         public string tag = "Untagged";
 
         public GameObject() : this("New Game Object") { }
+        /// <summary>Every live object, which the host walks to call Update each frame.</summary>
+        public static readonly List<GameObject> Escena = new List<GameObject>();
+
         public GameObject(string nombre)
         {
             name = nombre;
+            Escena.Add(this);
             AddComponent<RectTransform>();
         }
         public GameObject(string nombre, params Type[] tipos) : this(nombre)
@@ -332,6 +338,7 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() => componentes.OfType<T>().FirstOrDefault();
+        public T[] GetComponents<T>() => componentes.OfType<T>().ToArray();
         public Component GetComponent(Type tipo) => componentes.FirstOrDefault(tipo.IsInstanceOfType);
         public T GetComponentInChildren<T>(bool inactivos = false) => GetComponentsInChildren<T>(inactivos).FirstOrDefault();
         public Component GetComponentInChildren(Type tipo, bool inactivos = false) =>

@@ -1,0 +1,165 @@
+// The example start: plays BepInEx and Unity for the plug-in. It loads the plug-in, sets up a
+// small level and runs frames, reading one line of standard input at a time:
+//   <key> [seconds]      holds a key (F8, V, W, Space, Shift, Mouse0 ...) for one frame or longer
+//   wait <seconds>       runs frames
+//   player <name> <x> <z> [mod]   another player joins the room (mod: has this plug-in)
+//   move <name> <x> <z>  moves a player        kill <name>   a player dies
+//   hit <damage>         the humans hit the monster       pet   a human pets Elsa
+//   noise <x> <z>        a noise in the level            valuable <x> <z>   a valuable appears
+//   lose                 the level is lost               newrun   a new run starts
+// Options: --set Section.Key=Value (written to the .cfg first), --plugin <guid> (another plug-in
+// loaded), --system-language Spanish.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using BepInEx;
+using BepInEx.Bootstrap;
+using JugadorMonstruo;
+using UnityEngine;
+using UnityEngine.InputSystem;
+
+namespace Ejemplo
+{
+    public static class Program
+    {
+        const float Paso = 1f / 30f;
+        static readonly Dictionary<Component, (string texto, float en)> Mostrados = new Dictionary<Component, (string, float)>();
+        static int _vineta;
+
+        public static void Main(string[] args)
+        {
+            for (int i = 0; i + 1 < args.Length; i += 2)
+            {
+                if (args[i] == "--set") Configurar(args[i + 1]);
+                else if (args[i] == "--plugin") Chainloader.PluginInfos[args[i + 1]] = new PluginInfo();
+                else if (args[i] == "--system-language") Application.systemLanguage = Enum.Parse<SystemLanguage>(args[i + 1]);
+            }
+            var idioma = Application.systemLanguage;
+            Escenario.Preparar();
+            Application.systemLanguage = idioma;
+
+            var plugin = new GameObject("BepInEx_Manager").AddComponent<Plugin>();
+            typeof(Plugin).GetMethod("Awake", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(plugin, null);
+            Escenario.NuevoNivel();
+
+            string linea;
+            while ((linea = Console.In.ReadLine()) != null)
+            {
+                var p = linea.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                if (p.Length == 0 || p[0].StartsWith("#")) continue;
+                Console.WriteLine("> " + linea.Trim());
+                Ordenar(p);
+            }
+        }
+
+        static float Num(string s) => float.Parse(s, CultureInfo.InvariantCulture);
+
+        static PlayerAvatar Jugador(string nombre) => GameDirector.instance.PlayerList.First(a => a.playerName == nombre);
+
+        static void Ordenar(string[] p)
+        {
+            switch (p[0].ToLowerInvariant())
+            {
+                case "wait": Correr(Num(p[1]), null); return;
+                case "player": Escenario.AnadirJugador(p[1], new Vector3(Num(p[2]), 0f, Num(p[3])), p.Length > 4 && p[4] == "mod"); return;
+                case "move":
+                    var a = Jugador(p[1]);
+                    a.transform.position = new Vector3(Num(p[2]), 0f, Num(p[3]));
+                    a.RoomVolumeCheck.inTruck = a.transform.position.magnitude < 3f;
+                    a.RoomVolumeCheck.CurrentRooms.Clear();
+                    if (a.RoomVolumeCheck.inTruck) a.RoomVolumeCheck.CurrentRooms.Add(Escenario.Camion);
+                    return;
+                case "kill": Jugador(p[1]).playerHealth.Hurt(999, false); return;
+                case "hit":
+                    foreach (var padre in EnemyDirector.instance.enemiesSpawned.Where(e => e && e.Spawned))
+                        padre.Enemy.Health.Hurt((int)Num(p[1]), Vector3.forward);
+                    return;
+                case "pet":
+                    foreach (var elsa in EnemyDirector.instance.enemiesSpawned.Where(e => e).Select(e => e.Enemy.GetComponent<EnemyElsa>()).Where(e => e))
+                        elsa.enemy.PhotonView.RPC("PetRPC", Photon.Pun.RpcTarget.All);
+                    return;
+                case "noise": EnemyDirector.instance.SetInvestigate(new Vector3(Num(p[1]), 0f, Num(p[2])), 10f); return;
+                case "valuable": Escenario.CrearObjetoDeValor(new Vector3(Num(p[1]), 0f, Num(p[2]))); return;
+                case "lose": RunManager.instance.ChangeLevel(false, true); return;
+                case "newrun": RunManager.instance.ResetProgress(); return;
+            }
+            Correr(p.Length > 1 ? Num(p[1]) : 0f, p[0]);
+        }
+
+        /// <summary>Runs frames for the given seconds (at least one), holding the key if any.</summary>
+        static void Correr(float segundos, string tecla)
+        {
+            int cuadros = Math.Max(1, (int)Math.Round(segundos / Paso));
+            for (int i = 0; i < cuadros; i++)
+            {
+                if (tecla != null) Sostener(tecla, true);
+                Escenario.Cuadro(Paso);
+                Mostrar();
+            }
+            if (tecla != null) Sostener(tecla, false);
+        }
+
+        static void Sostener(string tecla, bool abajo)
+        {
+            switch (tecla.ToLowerInvariant())
+            {
+                case "mouse0": Boton(InputKey.Interact, abajo); return;
+                case "shift": Boton(InputKey.Sprint, abajo); return;
+            }
+            var key = Enum.Parse<Key>(tecla, true);
+            if (abajo && Keyboard.current[key].isPressed) Keyboard.current[key].wasPressedThisFrame = false;
+            else Keyboard.current.Pulsar(key, abajo);
+            var ejes = key switch { Key.W => new Vector2(0, 1), Key.S => new Vector2(0, -1), Key.A => new Vector2(-1, 0), Key.D => new Vector2(1, 0), _ => Vector2.zero };
+            if (ejes.magnitude > 0) SemiFunc.Movimiento = abajo ? ejes : Vector2.zero;
+        }
+
+        static void Boton(InputKey tecla, bool abajo)
+        {
+            if (abajo) SemiFunc.Pulsadas.Add(tecla);
+            else SemiFunc.Pulsadas.Remove(tecla);
+        }
+
+        /// <summary>Prints what the screen shows: texts as they change (at most once a second each), the red edge and the heartbeat.</summary>
+        static void Mostrar()
+        {
+            foreach (var texto in GameObject.Escena.Where(g => g && g.activeInHierarchy).SelectMany(g => g.GetComponents<TMPro.TextMeshProUGUI>()))
+            {
+                if (!texto.enabled || string.IsNullOrWhiteSpace(texto.text)) continue;
+                Mostrados.TryGetValue(texto, out var antes);
+                if (antes.texto == texto.text || (antes.texto != null && Time.time - antes.en < 1f)) continue;
+                Mostrados[texto] = (texto.text, Time.time);
+                Console.WriteLine($"[pantalla {texto.transform.parent?.name ?? texto.name}] {texto.text.Replace("\n", " | ")}");
+            }
+            var vineta = (int)Math.Round(PostProcessing.Instance.vinetaIntensidad * 10f);
+            if (vineta != _vineta)
+            {
+                _vineta = vineta;
+                var c = PostProcessing.Instance.vinetaColor;
+                Console.WriteLine($"[pantalla] borde de la pantalla {vineta * 10}% (color {c.r:0.0},{c.g:0.0},{c.b:0.0})");
+            }
+            foreach (var fuente in GameObject.Escena.Where(g => g).SelectMany(g => g.GetComponents<AudioSource>()).Where(f => f.ultimoClip != null))
+            {
+                Console.WriteLine($"[sonido] {fuente.ultimoClip.name} (volumen {fuente.ultimoVolumen:0.00})");
+                fuente.ultimoClip = null;
+            }
+        }
+
+        static void Configurar(string ajuste)
+        {
+            var (clave, valor) = (ajuste[..ajuste.IndexOf('=')], ajuste[(ajuste.IndexOf('=') + 1)..]);
+            var (seccion, nombre) = (clave[..clave.LastIndexOf('.')], clave[(clave.LastIndexOf('.') + 1)..]);
+            var ruta = Path.Combine(Paths.ConfigPath, Plugin.Guid + ".cfg");
+            Directory.CreateDirectory(Paths.ConfigPath);
+            var lineas = File.Exists(ruta) ? File.ReadAllLines(ruta).ToList() : new List<string>();
+            int inicio = lineas.IndexOf($"[{seccion}]");
+            if (inicio < 0) { lineas.Add($"[{seccion}]"); inicio = lineas.Count - 1; }
+            int fila = lineas.FindIndex(inicio, l => l.StartsWith(nombre + " ="));
+            if (fila >= 0 && !lineas.Skip(inicio + 1).Take(fila - inicio - 1).Any(l => l.StartsWith("["))) lineas[fila] = $"{nombre} = {valor}";
+            else lineas.Insert(inicio + 1, $"{nombre} = {valor}");
+            File.WriteAllLines(ruta, lineas);
+        }
+    }
+}
