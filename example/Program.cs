@@ -28,6 +28,7 @@ namespace Ejemplo
         const float Paso = 1f / 30f;
         static readonly Dictionary<Component, (string texto, float en)> Mostrados = new Dictionary<Component, (string, float)>();
         static int _vineta;
+        static readonly Dictionary<Component, string> Estados = new Dictionary<Component, string>();
 
         public static void Main(string[] args)
         {
@@ -132,6 +133,14 @@ namespace Ejemplo
                 if (antes.texto == texto.text || (antes.texto != null && Time.time - antes.en < 1f)) continue;
                 Mostrados[texto] = (texto.text, Time.time);
                 Console.WriteLine($"[pantalla {texto.transform.parent?.name ?? texto.name}] {texto.text.Replace("\n", " | ")}");
+            }
+            foreach (var padre in EnemyDirector.instance.enemiesSpawned.Where(e => e && e.Spawned))
+            {
+                var cerebro = padre.Enemy.GetComponents<MonoBehaviour>().FirstOrDefault(c => c.GetType().GetField("currentState") != null);
+                var estado = cerebro?.GetType().GetField("currentState").GetValue(cerebro).ToString();
+                if (cerebro == null || (Estados.TryGetValue(cerebro, out var antes) && antes == estado)) continue;
+                Estados[cerebro] = estado;
+                Console.WriteLine($"[juego] {padre.enemyName}: {estado} en {padre.Enemy.transform.position}");
             }
             var vineta = (int)Math.Round(PostProcessing.Instance.vinetaIntensidad * 10f);
             if (vineta != _vineta)

@@ -375,6 +375,7 @@ namespace UnityEngine
         public T GetComponentInChildren<T>(bool inactivos = false) => gameObject.GetComponentInChildren<T>(inactivos);
         public Component GetComponentInChildren(Type tipo, bool inactivos = false) => gameObject.GetComponentInChildren(tipo, inactivos);
         public T[] GetComponentsInChildren<T>(bool inactivos = false) => gameObject.GetComponentsInChildren<T>(inactivos);
+        public T[] GetComponents<T>() => gameObject.GetComponents<T>();
         public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
     }
 
