@@ -23,8 +23,8 @@ public static class SemiFunc
     public static bool RunIsLevel() => EnNivel;
     public static bool InputHold(InputKey tecla) => Pulsadas.Contains(tecla);
     public static Vector2 InputMovement() => Movimiento;
-    public static int LayerMaskGetVisionObstruct() => -1;
-    public static int LayerMaskGetPhysGrabObject() => -1;
+    public static int LayerMaskGetVisionObstruct() => LayerMask.GetMask("Default");
+    public static int LayerMaskGetPhysGrabObject() => LayerMask.GetMask("PhysGrabObject");
     public static Enemy EnemyGetFromIndex(int indice) =>
         indice >= 0 && indice < EnemyDirector.instance.enemiesSpawned.Count ? EnemyDirector.instance.enemiesSpawned[indice].Enemy : null;
     public static Quaternion SpringQuaternionGet(SpringQuaternion muelle, Quaternion objetivo, float dt = -1f) => objetivo;
@@ -157,7 +157,11 @@ public class CameraPosition : MonoBehaviour
 {
     public static CameraPosition instance;
     public Vector3 posicionForzada;
-    public void OverridePosition(Vector3 posicion, float segundos) => posicionForzada = posicion;
+    public void OverridePosition(Vector3 posicion, float segundos)
+    {
+        posicionForzada = posicion;
+        if (Camera.main) Camera.main.transform.position = posicion;
+    }
 }
 
 public class CameraZoom : MonoBehaviour

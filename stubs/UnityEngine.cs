@@ -265,7 +265,8 @@ namespace UnityEngine
         public int value;
         public static implicit operator int(LayerMask m) => m.value;
         public static implicit operator LayerMask(int v) => new LayerMask { value = v };
-        public static int GetMask(params string[] nombres) => -1;
+        static readonly string[] Capas = { "Default", "TransparentFX", "Ignore Raycast", "Player", "Enemy", "PhysGrabObject" };
+        public static int GetMask(params string[] nombres) => nombres.Select(n => Array.IndexOf(Capas, n)).Where(i => i >= 0).Aggregate(0, (m, i) => m | 1 << i);
     }
 
     public class Object
