@@ -17,6 +17,7 @@ namespace Ejemplo
     {
         static readonly Dictionary<Type, MethodInfo> Updates = new Dictionary<Type, MethodInfo>();
         public static RoomVolume Camion;
+        static float _cargaHasta;
 
         /// <summary>Los cerebros de cada tipo, en el orden de TipoMonstruo, con su dificultad.</summary>
         static readonly (Type cerebro, string nombre, int dificultad)[] Tipos =
@@ -202,7 +203,18 @@ namespace Ejemplo
                 }
             }
             Keyboard.current.FinDeCuadro();
-            if (RunManager.instance.nivelPedido) NuevoNivel();
+            // Between levels the game loads for a second outside any level.
+            if (RunManager.instance.nivelPedido)
+            {
+                RunManager.instance.nivelPedido = false;
+                SemiFunc.EnNivel = false;
+                _cargaHasta = Time.time + 1f;
+            }
+            else if (!SemiFunc.EnNivel && Time.time >= _cargaHasta)
+            {
+                SemiFunc.EnNivel = true;
+                NuevoNivel();
+            }
         }
     }
 }

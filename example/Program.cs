@@ -5,8 +5,11 @@
 //   player <name> <x> <z> [mod]   another player joins the room (mod: has this plug-in)
 //   move <name> <x> <z>  moves a player        kill <name>   a player dies
 //   hit <damage>         the humans hit the monster       pet   a human pets Elsa
+//   struck <damage>      the monster hits this player
 //   noise <x> <z>        a noise in the level            valuable <x> <z>   a valuable appears
 //   lose                 the level is lost               newrun   a new run starts
+//   wall <x> <y> <z>     a wall (sphere) in the level    camera   prints where the camera is
+//   announce <name>      that player's copy says it pilots the monster the host made
 // Options: --set Section.Key=Value (written to the .cfg first), --plugin <guid> (another plug-in
 // loaded), --system-language Spanish.
 using System;
@@ -28,6 +31,17 @@ namespace Ejemplo
         const float Paso = 1f / 30f;
         static readonly Dictionary<Component, (string texto, float en)> Mostrados = new Dictionary<Component, (string, float)>();
         static int _vineta;
+        static int _saturacion;
+        static readonly Dictionary<string, int> Barras = new Dictionary<string, int>();
+        static readonly Dictionary<Component, string> Cosas = new Dictionary<Component, string>();
+
+        /// <summary>Prints a line when what is said of this thing changes.</summary>
+        static void Contar(Component cosa, string estado, string texto)
+        {
+            if (Cosas.TryGetValue(cosa, out var antes) ? antes == estado : estado == "") return;
+            Cosas[cosa] = estado;
+            Console.WriteLine(texto);
+        }
         static readonly Dictionary<Component, string> Estados = new Dictionary<Component, string>();
 
         public static void Main(string[] args)
@@ -74,9 +88,17 @@ namespace Ejemplo
                     if (a.RoomVolumeCheck.inTruck) a.RoomVolumeCheck.CurrentRooms.Add(Escenario.Camion);
                     return;
                 case "kill": Jugador(p[1]).playerHealth.Hurt(999, false); return;
+                case "struck":
+                    var monstruo = EnemyDirector.instance.enemiesSpawned.FindLastIndex(e => e && e.Spawned);
+                    PlayerAvatar.instance.playerHealth.Hurt((int)Num(p[1]), false, monstruo);
+                    Console.WriteLine($"[juego] el monstruo golpea a este jugador: vida {PlayerAvatar.instance.playerHealth.health}");
+                    return;
                 case "hit":
                     foreach (var padre in EnemyDirector.instance.enemiesSpawned.Where(e => e && e.Spawned))
+                    {
                         padre.Enemy.Health.Hurt((int)Num(p[1]), Vector3.forward);
+                        Console.WriteLine($"[juego] {padre.enemyName} golpeado: vida {padre.Enemy.Health.healthCurrent}/{padre.Enemy.Health.health}");
+                    }
                     return;
                 case "pet":
                     foreach (var elsa in EnemyDirector.instance.enemiesSpawned.Where(e => e).Select(e => e.Enemy.GetComponent<EnemyElsa>()).Where(e => e))
@@ -85,6 +107,15 @@ namespace Ejemplo
                 case "noise": EnemyDirector.instance.SetInvestigate(new Vector3(Num(p[1]), 0f, Num(p[2])), 10f); return;
                 case "valuable": Escenario.CrearObjetoDeValor(new Vector3(Num(p[1]), 0f, Num(p[2]))); return;
                 case "lose": RunManager.instance.ChangeLevel(false, true); return;
+                case "wall": new GameObject("Wall").AddComponent<SphereCollider>().transform.position = new Vector3(Num(p[1]), Num(p[2]), Num(p[3])); return;
+                case "camera":
+                    Console.WriteLine($"[juego] cámara en {Camera.main.transform.position}, monstruo en {EnemyDirector.instance.enemiesSpawned.LastOrDefault(e => e && e.Spawned)?.Enemy.transform.position}");
+                    return;
+                case "announce":
+                    // What the named player's own copy of the plug-in publishes when it pilots the monster.
+                    var enemigo = EnemyDirector.instance.enemiesSpawned.First(e => e && e.Spawned).Enemy;
+                    Jugador(p[1]).photonView.Owner.SetCustomProperties(new ExitGames.Client.Photon.Hashtable { { "jm_monstruo", true }, { "jm_enemigo", enemigo.PhotonView.ViewID } });
+                    return;
                 case "newrun": RunManager.instance.ResetProgress(); return;
             }
             Correr(p.Length > 1 ? Num(p[1]) : 0f, p[0]);
@@ -141,6 +172,39 @@ namespace Ejemplo
                 if (cerebro == null || (Estados.TryGetValue(cerebro, out var antes) && antes == estado)) continue;
                 Estados[cerebro] = estado;
                 Console.WriteLine($"[juego] {padre.enemyName}: {estado} en {padre.Enemy.transform.position}");
+            }
+            foreach (var raiz in GameObject.Escena.Where(g => g && g.name.StartsWith("PlayerMonster ") && g.transform.parent == null).ToList())
+            {
+                var visible = raiz.activeSelf && raiz.GetComponentsInChildren<UnityEngine.UI.Graphic>().Any(g => g.enabled && g.color.a > 0.01f);
+                var anillos = raiz.GetComponentsInChildren<UnityEngine.UI.Image>().Count(i => i.name == "Anillo" && i.enabled && i.color.a > 0.01f);
+                var estado = (visible ? "visible" : "oculto") + (visible && anillos > 0 ? $" ({anillos} anillos de ruido)" : "");
+                Contar(raiz.transform, visible ? estado : estado == "oculto" && !Cosas.ContainsKey(raiz.transform) ? "" : estado, $"[pantalla] {raiz.name}: {estado}");
+            }
+            foreach (var (barra, nombre) in new[] { ("Relleno", "furia"), ("Presencia", "presencia") })
+            {
+                var go = GameObject.Escena.FirstOrDefault(g => g && g.name == barra && g.activeInHierarchy);
+                var nivel = go == null ? -1 : (int)Math.Round(go.GetComponent<RectTransform>().anchorMax.x * 10f) * 10;
+                if (Barras.TryGetValue(nombre, out var antes) ? antes == nivel : nivel < 0) continue;
+                Barras[nombre] = nivel;
+                if (nivel >= 0) Console.WriteLine($"[pantalla HUD] barra de {nombre} {nivel}%");
+            }
+            foreach (var a in GameDirector.instance.PlayerList.Where(a => a))
+            {
+                var estado = $"{(a.gameObject.activeSelf ? "visible" : "oculto")}{(a.isDisabled ? ", caído" : "")}{(a.voiceChat.distorsion > 0 ? $", voz distorsionada a tono {a.voiceChat.tono:0.0}" : "")}";
+                Contar(a, estado, $"[juego] robot de {a.playerName}: {estado}");
+            }
+            foreach (var o in GameObject.Escena.Where(g => g && g.name == "Valuable").Select(g => g.GetComponent<PhysGrabObject>()))
+            {
+                var protegido = o.indestructibleHasta > Time.time ? "protegido" : "sin proteger";
+                Contar(o, protegido, $"[juego] objeto de valor en {o.transform.position}: {protegido}");
+            }
+            Contar(RunManager.instance, RunManager.instance.allPlayersDeadCheckDisabled ? "sin" : "con",
+                $"[juego] derrota cuando caen todos: {(RunManager.instance.allPlayersDeadCheckDisabled ? "desactivada" : "activa")}");
+            var saturacion = (int)Math.Round(PostProcessing.Instance.saturacion / 20f) * 20;
+            if (saturacion != _saturacion)
+            {
+                _saturacion = saturacion;
+                Console.WriteLine($"[pantalla] color saturado {saturacion}");
             }
             var vineta = (int)Math.Round(PostProcessing.Instance.vinetaIntensidad * 10f);
             if (vineta != _vineta)
