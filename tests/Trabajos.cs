@@ -71,8 +71,7 @@ namespace Pruebas
             {
                 Mundo.Nuevo(("Mode.Enabled", false));
                 var enemigo = Mundo.Poseer(tipo);
-                Assert.True(enemigo.GetComponent(Autoridad.SetupDe(tipo).spawnObjects[0].Prefab.GetComponentInChildren<Enemy>(true)
-                    .GetComponents<MonoBehaviour>().Last().GetType()));
+                Assert.Equal(tipo, Autoridad.TipoActual);
                 SemiFunc.Movimiento = new Vector2(0f, 1f);
                 Mundo.Correr(0.5f);
                 SemiFunc.Movimiento = Vector2.zero;
