@@ -97,7 +97,8 @@ namespace Ejemplo
                     foreach (var padre in EnemyDirector.instance.enemiesSpawned.Where(e => e && e.Spawned))
                     {
                         padre.Enemy.Health.Hurt((int)Num(p[1]), Vector3.forward);
-                        Console.WriteLine($"[juego] {padre.enemyName} golpeado: vida {padre.Enemy.Health.healthCurrent}/{padre.Enemy.Health.health}");
+                        Console.WriteLine($"[juego] {padre.enemyName} golpeado: vida {padre.Enemy.Health.healthCurrent}/{padre.Enemy.Health.health}"
+                            + (padre.Enemy.Health.spawnValuable ? ", suelta un orbe al morir" : ", sin orbe"));
                     }
                     return;
                 case "pet":
