@@ -46,7 +46,6 @@ public enum ForceMode { Force, Impulse }
 public class Rigidbody : Component
 {
     public Vector3 velocity;
-    public bool isKinematic;
     public void AddForce(Vector3 fuerza, ForceMode modo) => velocity += fuerza;
     public void AddTorque(Vector3 par, ForceMode modo) { }
 }
@@ -134,7 +133,7 @@ public class PlayerAvatar : MonoBehaviour
 
 public class PlayerHealth : MonoBehaviour
 {
-    public int health = 100, maxHealth = 100;
+    public int health = 100;
     public PlayerAvatar playerAvatar;
 
     public void Hurt(int damage, bool savingGrace, int enemyIndex = -1)

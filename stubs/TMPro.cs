@@ -4,7 +4,7 @@ using UnityEngine.UI;
 
 namespace TMPro
 {
-    public enum TextAlignmentOptions { Center = 514, Top = 258, Left = 513 }
+    public enum TextAlignmentOptions { Center = 514 }
     public enum FontStyles { Normal = 0, Bold = 1 }
     public enum TextWrappingModes { NoWrap, Normal }
     public class TMP_FontAsset : Object { }

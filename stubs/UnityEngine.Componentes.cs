@@ -114,7 +114,6 @@ namespace UnityEngine
             _pixeles = new Color[ancho * alto];
         }
         public void SetPixel(int x, int y, Color c) => _pixeles[y * width + x] = c;
-        public Color GetPixel(int x, int y) => _pixeles[y * width + x];
         public void Apply() { }
     }
 

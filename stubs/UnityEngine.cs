@@ -38,7 +38,6 @@ namespace UnityEngine
     public static class Random
     {
         static System.Random _azar = new System.Random(1);
-        public static void InitState(int semilla) => _azar = new System.Random(semilla);
         public static int Range(int min, int max) => max <= min ? min : _azar.Next(min, max);
         public static float Range(float min, float max) => min + (float)_azar.NextDouble() * (max - min);
         public static float value => (float)_azar.NextDouble();
@@ -79,7 +78,6 @@ namespace UnityEngine
         public static float SmoothStep(float a, float b, float t) { t = Clamp01(t); t = t * t * (3f - 2f * t); return a + (b - a) * t; }
         public static int RoundToInt(float v) => (int)Math.Round(v, MidpointRounding.ToEven);
         public static int CeilToInt(float v) => (int)Math.Ceiling(v);
-        public static int FloorToInt(float v) => (int)Math.Floor(v);
     }
 
     public struct Vector2
@@ -106,7 +104,6 @@ namespace UnityEngine
         public static Vector3 zero => new Vector3(0, 0, 0);
         public static Vector3 one => new Vector3(1, 1, 1);
         public static Vector3 up => new Vector3(0, 1, 0);
-        public static Vector3 down => new Vector3(0, -1, 0);
         public static Vector3 forward => new Vector3(0, 0, 1);
         public static Vector3 right => new Vector3(1, 0, 0);
         public float sqrMagnitude => x * x + y * y + z * z;
@@ -233,12 +230,6 @@ namespace UnityEngine
         public static Color white => new Color(1, 1, 1);
         public static Color red => new Color(1, 0, 0);
         public static Color yellow => new Color(1, 0.92f, 0.016f);
-        public static Color clear => new Color(0, 0, 0, 0);
-        public static Color Lerp(Color x, Color y, float t)
-        {
-            t = Mathf.Clamp01(t);
-            return new Color(x.r + (y.r - x.r) * t, x.g + (y.g - x.g) * t, x.b + (y.b - x.b) * t, x.a + (y.a - x.a) * t);
-        }
     }
 
     public struct Rect
@@ -304,7 +295,6 @@ namespace UnityEngine
         internal readonly List<Component> componentes = new List<Component>();
         bool _activo = true;
         public int layer;
-        public string tag = "Untagged";
 
         public GameObject() : this("New Game Object") { }
         /// <summary>Every live object, which the host walks to call Update each frame.</summary>
@@ -362,8 +352,6 @@ namespace UnityEngine
             foreach (var hijo in transform.hijos)
                 foreach (var g in hijo.gameObject.Todos(inactivos)) yield return g;
         }
-
-        public static T FindObjectOfType<T>() where T : Object => null;
     }
 
     public class Component : Object
@@ -383,13 +371,9 @@ namespace UnityEngine
     public class Behaviour : Component
     {
         public bool enabled = true;
-        public bool isActiveAndEnabled => enabled && gameObject.activeInHierarchy;
     }
 
-    public class MonoBehaviour : Behaviour
-    {
-        public static void print(object mensaje) => Console.WriteLine(mensaje);
-    }
+    public class MonoBehaviour : Behaviour { }
 
     public class Transform : Component
     {
@@ -435,7 +419,6 @@ namespace UnityEngine
         }
 
         public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
-        public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
         public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
         public Vector3 right => rotation * Vector3.right;
         public Vector3 up => rotation * Vector3.up;
@@ -460,8 +443,4 @@ namespace UnityEngine
         public Vector2 anchorMin, anchorMax, anchoredPosition, sizeDelta, pivot, offsetMin, offsetMax;
     }
 
-    public static class Debug
-    {
-        public static void Log(object mensaje) => Console.WriteLine(mensaje);
-    }
 }
