@@ -8,6 +8,7 @@
 //   struck <damage>      the monster hits this player
 //   noise <x> <z>        a noise in the level            valuable <x> <z>   a valuable appears
 //   lose                 the level is lost               newrun   a new run starts
+//   win                  the level is completed
 //   wall <x> <y> <z>     a wall (sphere) in the level    camera   prints where the camera is
 //   announce <name>      that player's copy says it pilots the monster the host made
 // Options: --set Section.Key=Value (written to the .cfg first), --plugin <guid> (another plug-in
@@ -108,6 +109,7 @@ namespace Ejemplo
                 case "noise": EnemyDirector.instance.SetInvestigate(new Vector3(Num(p[1]), 0f, Num(p[2])), 10f); return;
                 case "valuable": Escenario.CrearObjetoDeValor(new Vector3(Num(p[1]), 0f, Num(p[2]))); return;
                 case "lose": RunManager.instance.ChangeLevel(false, true); return;
+                case "win": RunManager.instance.ChangeLevel(true, false); return;
                 case "wall": new GameObject("Wall").AddComponent<SphereCollider>().transform.position = new Vector3(Num(p[1]), Num(p[2]), Num(p[3])); return;
                 case "camera":
                     Console.WriteLine($"[juego] cámara en {Camera.main.transform.position}, monstruo en {EnemyDirector.instance.enemiesSpawned.LastOrDefault(e => e && e.Spawned)?.Enemy.transform.position}");
@@ -191,7 +193,7 @@ namespace Ejemplo
             }
             foreach (var a in GameDirector.instance.PlayerList.Where(a => a))
             {
-                var estado = $"{(a.gameObject.activeSelf ? "visible" : "oculto")}{(a.isDisabled ? ", caído" : "")}{(a.voiceChat.distorsion > 0 ? $", voz distorsionada a tono {a.voiceChat.tono:0.0}" : "")}";
+                var estado = $"{(a.gameObject.activeSelf ? "visible" : "oculto")}{(a.isDisabled ? ", caído" : "")}{(a.voiceChat.distorsionHasta > Time.time ? $", voz distorsionada a tono {a.voiceChat.Tono:0.0}" : "")}";
                 Contar(a, estado, $"[juego] robot de {a.playerName}: {estado}");
             }
             foreach (var o in GameObject.Escena.Where(g => g && g.name == "Valuable").Select(g => g.GetComponent<PhysGrabObject>()))

@@ -104,9 +104,16 @@ public class RoomVolumeCheck : MonoBehaviour
 
 public class PlayerVoiceChat : MonoBehaviour
 {
-    public float tono = 1f, distorsion;
-    public void OverridePitch(float tono, float entrada, float salida, float segundos = 0.1f, float ruidoTono = 0f, float ruidoVelocidad = 0f) => this.tono = tono;
-    public void OverrideVoiceDistortion(float segundos) => distorsion = segundos;
+    public float tono = 1f, tonoHasta, distorsionHasta;
+    public float Tono => Time.time < tonoHasta ? tono : 1f;
+
+    public void OverridePitch(float tono, float entrada, float salida, float segundos = 0.1f, float ruidoTono = 0f, float ruidoVelocidad = 0f)
+    {
+        this.tono = tono;
+        tonoHasta = Time.time + segundos;
+    }
+
+    public void OverrideVoiceDistortion(float segundos) => distorsionHasta = Time.time + segundos;
     public void OverridePosition(Vector3 posicion, float segundos) { }
 }
 
