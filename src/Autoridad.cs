@@ -224,7 +224,10 @@ namespace JugadorMonstruo
             // The Tick type keeps its prefab health, and enemies without health are skipped.
             if (!enemigo.HasHealth || TipoActual == TipoMonstruo.Tick) return;
 
-            var vidaOriginal = enemigo.Health.health;
+            // La base es la del prefab: un enemigo del nivel tomado antes ya trae la vida escalada.
+            var prefab = SetupDe(TipoActual)?.spawnObjects.Select(o => o?.Prefab)
+                .FirstOrDefault(p => p != null && p.GetComponentInChildren(Cerebros[TipoActual], true) != null);
+            var vidaOriginal = prefab != null ? prefab.GetComponentInChildren<EnemyHealth>(true).health : enemigo.Health.health;
             // The pilot is not counted, with at least 1: four players give 3 humans.
             var humanos = Mathf.Max(1, GameDirector.instance.PlayerList.Count - 1);
             var nivel = RunManager.instance.levelsCompleted + 1;
@@ -304,7 +307,7 @@ namespace JugadorMonstruo
                     return;
                 }
                 _transformando = false;
-                if (!Iniciar(Seleccion.Resolver(null))) Soltar("no se pudo transformar");
+                if (!Iniciar(Seleccion.Resolver(_eleccionPiloto))) Soltar("no se pudo transformar");
                 return;
             }
 

@@ -241,7 +241,7 @@ internal static class Sentidos
         var enemy = Piloto.Enemigo;
         if (enemy == null || Piloto.Estado.Tipo != TipoMonstruo.Hunter) return;
 
-        if (Ruidos.Count > MaximoRuidos) return;
+        if (Ruidos.Count >= MaximoRuidos) return;
 
         Ruidos.Add(new Ruido { Posicion = posicion, Radio = radio, Inicio = Time.time });
 

@@ -59,8 +59,11 @@ namespace Pruebas
             Mundo.Correr(0.2f);
             Assert.True(Mundo.Dijo("en este nivel hay jugador-monstruo"));
             Assert.Equal(FaseMonstruo.Transformando, Piloto.Estado.Fase);
+            // La forma que el piloto pide durante la transformación es la de su primera vida.
+            Mensajes.EnviarEleccion(TipoMonstruo.Elsa);
             Mundo.Correr(3f);
             Assert.True(Autoridad.Actual);
+            Assert.Equal(TipoMonstruo.Elsa, Autoridad.TipoActual);
             Assert.Equal(FaseMonstruo.Vivo, Piloto.Estado.Fase);
         }
 
@@ -118,6 +121,11 @@ namespace Pruebas
         [Fact]
         public void Muere_reaparece_protegido_y_bloquea_el_tipo()
         {
+            // Un enemigo del nivel tomado otra vez escala la vida de su prefab, no la ya escalada.
+            Mundo.Nuevo(("Mode.Enabled", false), ("Testing.ReuseExistingEnemy", true));
+            Mundo.Poseer(TipoMonstruo.Runner);
+            Mundo.Pulsar(Key.F8);
+            Assert.Equal(50, Mundo.Poseer(TipoMonstruo.Runner).Health.health);
             Mundo.Nuevo(("Mode.Enabled", false), ("Balance.RespawnSeconds", 2f), ("Balance.MaxOrbs", 0));
             var enemigo = Mundo.Poseer(TipoMonstruo.Runner);
             Assert.Equal(50, enemigo.Health.health);
