@@ -33,14 +33,14 @@ internal static class Rotacion
         if (!TieneNuestraVersion(PhotonNetwork.LocalPlayer))
             PhotonNetwork.LocalPlayer.SetCustomProperties(new Hashtable
             {
-                { ClaveVersion, "1.1.0" }
+                { ClaveVersion, Plugin.Version }
             });
     }
 
     private static bool TieneNuestraVersion(Player jugador)
     {
         return jugador.CustomProperties.TryGetValue(ClaveVersion, out var v)
-            && v is string s && s == "1.1.0";
+            && v is string s && s == Plugin.Version;
     }
 
     // Ordenados por ActorNumber.
