@@ -49,10 +49,10 @@ namespace JugadorMonstruo
             // local player is never chosen here.
             if (Plugin.PilotoForzado.Value == ForzarPiloto.FirstClient && PhotonNetwork.PlayerListOthers.Length > 0)
             {
-                int mas = int.MaxValue;
+                int menor = int.MaxValue;
                 foreach (Player j in PhotonNetwork.PlayerListOthers)
-                    mas = Mathf.Min(mas, j.ActorNumber);
-                return mas;
+                    menor = Mathf.Min(menor, j.ActorNumber);
+                return menor;
             }
             return PhotonNetwork.LocalPlayer.ActorNumber;
         }

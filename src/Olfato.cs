@@ -38,18 +38,18 @@ namespace JugadorMonstruo
             Vector3 mio = enemigo.CenterTransform ? enemigo.CenterTransform.position : enemigo.transform.position;
 
             // El más cercano de los demás jugadores vivos.
-            PlayerAvatar ultimo = null;
+            PlayerAvatar cercano = null;
             float mejor = float.MaxValue;
             foreach (PlayerAvatar jugador in GameDirector.instance.PlayerList)
             {
                 // This skips the local player and disabled players.
                 if (jugador == null || jugador.isLocal || jugador.isDisabled) continue;
                 float d = Vector3.Distance(mio, jugador.transform.position);
-                if (d < mejor) { mejor = d; ultimo = jugador; }
+                if (d < mejor) { mejor = d; cercano = jugador; }
             }
 
             // With nobody else alive, or someone within 15 m, the no-contact clock restarts.
-            if (ultimo == null || mejor <= RadioContacto)
+            if (cercano == null || mejor <= RadioContacto)
             {
                 _ultimoContacto = Time.time;   // con alguien cerca se le reinicia el reloj
                 return;
@@ -65,7 +65,7 @@ namespace JugadorMonstruo
                 _marcaHasta = Time.time + DuracionMarca;
             }
             if (Time.time < _marcaHasta)
-                Dibujar(ultimo.transform.position + Vector3.up);
+                Dibujar(cercano.transform.position + Vector3.up);
         }
 
         /// <summary>Cuando la marca deja de pedirse, se esconde.</summary>
@@ -99,9 +99,9 @@ namespace JugadorMonstruo
             RectTransform rect = _marca.rectTransform;
             rect.anchorMin = rect.anchorMax = pos;
             // Parpadea.
-            float de = 0.55f + 0.45f * Mathf.Sin(Time.time * 9f);
+            float alfa = 0.55f + 0.45f * Mathf.Sin(Time.time * 9f);
             // Alpha swings between 0.1 and 1.0 at about 1.4 Hz.
-            _marca.color = new Color(1f, 0.1f, 0.1f, de);
+            _marca.color = new Color(1f, 0.1f, 0.1f, alfa);
             _pedidoEn = Time.unscaledTime;
         }
 

@@ -101,10 +101,10 @@ internal static class BeamerPatch
     /// </summary>
     private static void EmpezarRayo(EnemyBeamer beamer)
     {
-        var posaEstaba = beamer.playerTarget;
+        var objetivoAntes = beamer.playerTarget;
         // A local target is lent only on the first frame of the state, and only when there is
         // none. Afterwards playerTarget always ends up null, even if it held one before.
-        if (beamer.stateImpulse && posaEstaba == null)
+        if (beamer.stateImpulse && objetivoAntes == null)
             beamer.playerTarget = PlayerAvatar.instance;
 
         beamer.StateAttackStart();
