@@ -96,14 +96,14 @@ namespace JugadorMonstruo
             dir = dir.sqrMagnitude > 0.01f ? dir.normalized : Vector3.zero;
             // La mirada y el punto al que apunta el piloto: el anfitrión decide con ellos,
             // así el apuntado es el del piloto y no uno inventado.
-            bool mirada_valida = mirada.sqrMagnitude > 0.01f && !float.IsNaN(mirada.x + mirada.y + mirada.z);
+            bool miradaValida = mirada.sqrMagnitude > 0.01f && !float.IsNaN(mirada.x + mirada.y + mirada.z);
 
             Autoridad.RecibirEntrada(new EntradaMonstruo
             {
                 Direccion = dir,
                 Correr = (botones & 1) != 0,
                 Atacar = (botones & 2) != 0,
-                Mirada = mirada_valida ? mirada.normalized : Vector3.forward,
+                Mirada = miradaValida ? mirada.normalized : Vector3.forward,
                 PuntoMira = float.IsNaN(puntoMira.x + puntoMira.y + puntoMira.z) || float.IsInfinity(puntoMira.sqrMagnitude)
                     ? Vector3.zero : puntoMira
             });

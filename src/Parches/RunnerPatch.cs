@@ -10,7 +10,7 @@ using UnityEngine;
 namespace JugadorMonstruo.Parches;
 
 /// <summary>
-/// Slurper el que corre. Lo que da de sí es el placaje, que queda en manos
+/// Reaper, el que corre. Lo que da de sí es el placaje, que queda en manos
 /// de su máquina de estados. Por el suelo anda despacio y al correr o
 /// atacar va a toda su velocidad.
 /// </summary>
